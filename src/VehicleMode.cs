@@ -1,0 +1,12 @@
+public enum VehicleMode
+{
+    MyCar,
+    AICar,
+    AIRacer
+}
+
+public enum ControlMode
+{
+    simple,
+    touch
+}
