@@ -72,6 +72,7 @@ public class AIVehicle : MonoBehaviour
         restTimeer = restTime;
         currentLap = 0;
         carScript = transform.GetComponent<VehicleControl>();
+        next_point = startPoint;
         currentPoint = next_point;
 
         // Leading slash searches scene roots only, so the RacePath object must sit at the top of
