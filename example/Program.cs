@@ -30,7 +30,7 @@ public static class Program
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e).Message);
+				Console.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e));
 			}
 		}
 	}
@@ -42,6 +42,9 @@ public static class Program
 		if (words.Length == 0) return "";
 		switch (words[0])
 		{
+			case "load":
+				Host.LoadScene(int.Parse(words[1]));
+				return "";
 			case "frames":
 				Host.RunFrames(int.Parse(words[1]));
 				return "";
@@ -96,10 +99,15 @@ public static class Program
 		foreach (Component c in go.GetComponents<Component>())
 		{
 			if (args.Length != 1) break;
-			FieldInfo field = c.GetType().GetField(member);
-			PropertyInfo property = c.GetType().GetProperty(member);
-			if (field != null) field.SetValue(c, Convert(args[0], field.FieldType));
-			else if (property != null && property.CanWrite) property.SetValue(c, Convert(args[0], property.PropertyType));
+			// A dotted member such as carSetting.automatic reaches into a nested class.
+			object owner = c;
+			string[] path = member.Split('.');
+			foreach (string step in path.Take(path.Length - 1))
+				owner = owner?.GetType().GetField(step)?.GetValue(owner);
+			FieldInfo field = owner?.GetType().GetField(path[^1]);
+			PropertyInfo property = owner?.GetType().GetProperty(path[^1]);
+			if (field != null) field.SetValue(owner, Convert(args[0], field.FieldType));
+			else if (property != null && property.CanWrite) property.SetValue(owner, Convert(args[0], property.PropertyType));
 			else continue;
 			return "";
 		}
@@ -128,13 +136,15 @@ public static class Program
 	/// <summary>Every active Text, Toggle, Slider and Button with its value, and the panels shown.</summary>
 	public static string Show()
 	{
-		StringBuilder sb = new StringBuilder();
+		StringBuilder sb = new StringBuilder("scene " + Host.loadedScene + "\n");
 		foreach (GameObject go in Host.sceneObjects.Where(g => g.activeInHierarchy))
 			foreach (Component c in go.GetComponents<Component>())
 			{
 				string value = c is Text t ? "\"" + t.text + "\"" : c is Toggle g ? (g.isOn ? "on" : "off")
-					: c is Slider s ? Format(s.value, 0) : c is Button b ? (b.interactable ? "button" : "button, locked") : null;
-				if (value != null) sb.AppendLine(go.name + ": " + value);
+					: c is Slider s ? Format(s.value, 0) : c is Button b ? (b.interactable && b.enabled ? "button" : "button, off") : null;
+				// A name that several objects share, such as a button's Text, is shown with its parent's.
+				string name = go.transform.parent && Host.sceneObjects.Count(o => o.name == go.name) > 1 ? go.transform.parent.name + "/" + go.name : go.name;
+				if (value != null) sb.AppendLine(name + ": " + value);
 			}
 		sb.AppendLine("panels shown: " + string.Join(", ", Scenes.panels.Where(p => p.gameObject.activeSelf).Select(p => p.name)));
 		return sb.ToString();
@@ -162,6 +172,7 @@ public static class Program
 		switch (value)
 		{
 			case null: return "null";
+			case Material m: return m.name + " (" + Format(m.GetTexture("_MainTex"), depth) + ")";
 			case UnityEngine.Object o: return o ? o.name : "null";
 			case string s: return "\"" + s + "\"";
 			case float f: return f.ToString("0.###", CultureInfo.InvariantCulture);

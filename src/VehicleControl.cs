@@ -895,7 +895,7 @@ public class VehicleControl : MonoBehaviour
                     }
                 }
             }
-            if (brake || slip2 > 2)
+            if (brake || slip2 > 0)
             {
                 // Front wheels ease toward the steer angle and back wheels take the opposite sign,
                 // so braking or a hard impact steers all four wheels.
