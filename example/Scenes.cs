@@ -80,8 +80,8 @@ public static class Scenes
 		menu.packageName = "com.studio.carracing";
 		menu.publisherName = "Studio";
 		menu.GameLinkFacebook = "https://www.facebook.com/carracing";
-		menu.Leaderboardbutton.AddComponent<Button>();
-		menu.Achievementbutton.AddComponent<Button>();
+		menu.Leaderboardbutton.AddComponent<Button>().interactable = false;
+		menu.Achievementbutton.AddComponent<Button>().interactable = false;
 		foreach (FieldInfo f in typeof(MainMenu.CustomizePanel).GetFields())
 			if (f.GetValue(menu.customizePanel) is Button b)
 			{
@@ -135,11 +135,13 @@ public static class Scenes
 
 		Transform path = new GameObject("AIContoller").AddComponent<RacePath>().transform;
 		BoxCollider ground = new GameObject("Ground") { tag = "street" }.AddComponent<BoxCollider>();
-		ground.center = new Vector3(100, -0.5f, 0);
-		ground.size = new Vector3(400, 1, 400);
+		ground.center = new Vector3(30, -0.5f, 0);
+		ground.size = new Vector3(200, 1, 200);
 
-		// Eight points round a 200 by 200 rectangle; the corners (odd points) are flagged for braking.
-		Vector3[] spots = { new Vector3(0, 0, 0), new Vector3(0, 0, 100), new Vector3(100, 0, 100), new Vector3(200, 0, 100), new Vector3(200, 0, 0), new Vector3(200, 0, -100), new Vector3(100, 0, -100), new Vector3(0, 0, -100) };
+		// Eight points 30 apart round a 60 by 60 rectangle; the corners (odd points) are flagged for
+		// braking. Every point is within 50 of the one before, the distance at which an AIRacer counts
+		// as off course.
+		Vector3[] spots = { new Vector3(0, 0, 0), new Vector3(0, 0, 30), new Vector3(30, 0, 30), new Vector3(60, 0, 30), new Vector3(60, 0, 0), new Vector3(60, 0, -30), new Vector3(30, 0, -30), new Vector3(0, 0, -30) };
 		VehicleWay[] points = new VehicleWay[spots.Length];
 		for (int i = 0; i < spots.Length; i++)
 		{
@@ -155,9 +157,9 @@ public static class Scenes
 		finish.center = new Vector3(0, 2, 0);
 		finish.size = new Vector3(20, 4, 1);
 
-		Car("PlayerCar", VehicleMode.MyCar, new Vector3(0, 0.5f, -10), points[0].transform);
-		Car("AICar1", VehicleMode.AICar, new Vector3(-4, 0.5f, -16), points[0].transform);
-		Car("AICar2", VehicleMode.AICar, new Vector3(4, 0.5f, -22), points[0].transform);
+		Car("PlayerCar", VehicleMode.MyCar, new Vector3(0, 0.5f, -8), points[0].transform);
+		Car("AICar1", VehicleMode.AICar, new Vector3(-4, 0.5f, -14), points[0].transform);
+		Car("AICar2", VehicleMode.AICar, new Vector3(4, 0.5f, -20), points[0].transform);
 	}
 
 	static void Car(string name, VehicleMode mode, Vector3 position, Transform startPoint)
