@@ -30,7 +30,8 @@ public static class Program
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e));
+				Exception error = e is TargetInvocationException ? e.InnerException : e;
+				Console.WriteLine("error: " + (error is ArgumentException || error is FormatException ? "" : error.GetType().Name + ": ") + error.Message);
 			}
 		}
 	}
