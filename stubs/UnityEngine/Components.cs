@@ -52,7 +52,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public Material material;
 	}
 
 	public class Animator : Behaviour

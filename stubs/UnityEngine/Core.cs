@@ -26,7 +26,7 @@ namespace UnityEngine
 		public Vector2 deltaPosition;
 	}
 
-	public enum KeyCode { None, Escape, LeftShift, RightShift, PageUp, PageDown }
+	public enum KeyCode { Escape, LeftShift, RightShift }
 
 	/// <summary>Input as the host sets it; a key pressed counts as down for one frame.</summary>
 	public static class Input

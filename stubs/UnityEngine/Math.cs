@@ -108,7 +108,6 @@ namespace UnityEngine
 
 	public struct Rect
 	{
-		public float x, y, width, height;
 	}
 
 	public struct Matrix4x4

@@ -40,24 +40,23 @@ namespace UnityEngine
 		public Collider collider;
 		public Collision(Collider collider) { this.collider = collider; }
 		public Transform transform => collider.transform;
-		public GameObject gameObject => collider.gameObject;
 	}
 
 	public struct JointSpring
 	{
-		public float spring, damper, targetPosition;
+		public float spring, damper;
 	}
 
 	public struct WheelFrictionCurve
 	{
-		public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness;
+		public float extremumSlip, asymptoteSlip, asymptoteValue, stiffness;
 	}
 
 	public struct WheelHit
 	{
 		public Collider collider;
 		public Vector3 point;
-		public float sidewaysSlip, forwardSlip;
+		public float sidewaysSlip;
 	}
 
 	public class WheelCollider : Collider
