@@ -903,7 +903,7 @@ public class VehicleControl : MonoBehaviour
 
                     wc.steerAngle = Mathf.Lerp(wc.steerAngle, steer * w.maxSteer, 0.02f);
                 else
-                    wc.steerAngle = -Mathf.Lerp(wc.steerAngle, steer * w.maxSteer, 0.02f);
+                    wc.steerAngle = Mathf.Lerp(wc.steerAngle, -steer * w.maxSteer, 0.02f);
             }
             else
             {

@@ -244,6 +244,8 @@ public class RaceTests : GameTest
 		Run("input Horizontal 1", "frames 1");
 		Assert.Equal(0.1f, car.carWheels.wheels.frontRightWC.steerAngle, 3);
 		Assert.Equal(-0.1f, car.carWheels.wheels.backRightWC.steerAngle, 3);
+		Run("frames 1");
+		Assert.Equal(-car.carWheels.wheels.frontRightWC.steerAngle, car.carWheels.wheels.backRightWC.steerAngle, 3);
 
 		PlayerPrefs.SetInt("VibrationActive", 1);
 		Run("frames 25", "PlayerCar.OnCollisionEnter AICar1", "frames 1");
