@@ -139,14 +139,16 @@ public static class Program
 	{
 		StringBuilder sb = new StringBuilder("scene " + Host.loadedScene + "\n");
 		foreach (GameObject go in Host.sceneObjects.Where(g => g.activeInHierarchy))
+		{
+			// A name that several objects share, such as a button's Text, is shown with its parent's.
+			string name = go.transform.parent && Host.sceneObjects.Count(o => o.name == go.name) > 1 ? go.transform.parent.name + "/" + go.name : go.name;
 			foreach (Component c in go.GetComponents<Component>())
 			{
 				string value = c is Text t ? "\"" + t.text + "\"" : c is Toggle g ? (g.isOn ? "on" : "off")
 					: c is Slider s ? Format(s.value, 0) : c is Button b ? (b.interactable && b.enabled ? "button" : "button, off") : null;
-				// A name that several objects share, such as a button's Text, is shown with its parent's.
-				string name = go.transform.parent && Host.sceneObjects.Count(o => o.name == go.name) > 1 ? go.transform.parent.name + "/" + go.name : go.name;
 				if (value != null) sb.AppendLine(name + ": " + value);
 			}
+		}
 		sb.AppendLine("panels shown: " + string.Join(", ", Scenes.panels.Where(p => p.gameObject.activeSelf).Select(p => p.name)));
 		return sb.ToString();
 	}

@@ -20,6 +20,7 @@ public class GameUI : MonoBehaviour
     public bool racerFinish;
 
     VehicleControl playerCar;
+    AIVehicle[] racers;
 
     void Start()
     {
@@ -33,6 +34,7 @@ public class GameUI : MonoBehaviour
             if (car.vehicleMode == VehicleMode.MyCar)
                 playerCar = car;
         }
+        racers = FindObjectsOfType<AIVehicle>();
     }
 
     void Update()
@@ -44,7 +46,6 @@ public class GameUI : MonoBehaviour
         }
 
         // Places follow progress: the highest timerNumber leads.
-        AIVehicle[] racers = FindObjectsOfType<AIVehicle>();
         System.Array.Sort(racers, (a, b) => b.timerNumber.CompareTo(a.timerNumber));
         for (int i = 0; i < racers.Length; i++)
         {
