@@ -64,12 +64,12 @@ public class AIVehicle : MonoBehaviour
     RaycastHit carHit;
     float targetAngle;
     bool restPosition;
-    float restTimeer;
+    float restTimer;
     bool getLap;
 
     void Start()
     {
-        restTimeer = restTime;
+        restTimer = restTime;
         currentLap = 0;
         carScript = transform.GetComponent<VehicleControl>();
         next_point = startPoint;
@@ -237,7 +237,7 @@ public class AIVehicle : MonoBehaviour
 
         // Advancing is held off while a reset countdown runs, so a car being repositioned does not
         // skip points.
-        if (next_point && Vector3.Distance(hitFront.position, next_point.position) < nextPointDistance && next_point != currentPoint && restTimeer == restTime)
+        if (next_point && Vector3.Distance(hitFront.position, next_point.position) < nextPointDistance && next_point != currentPoint && restTimer == restTime)
         {
             currentPoint = next_point;
             pointTime++;
@@ -260,8 +260,8 @@ public class AIVehicle : MonoBehaviour
                     // currentPoint facing next_point, then woken once it reaches 0.
                     if (transform.GetComponent<Rigidbody>().velocity.magnitude < 5 && !orientation && !carScript.finishRace)
                     {
-                        restTimeer = Mathf.MoveTowards(restTimeer, 0, Time.deltaTime);
-                        if (restTimeer < 1)
+                        restTimer = Mathf.MoveTowards(restTimer, 0, Time.deltaTime);
+                        if (restTimer < 1)
                         {
                             transform.GetComponent<Rigidbody>().Sleep();
                             transform.rotation = rot;
@@ -269,16 +269,16 @@ public class AIVehicle : MonoBehaviour
                             // inside it.
                             transform.position = currentPoint.position + Vector3.up;
 
-                            if (restTimeer == 0)
+                            if (restTimer == 0)
                             {
                                 transform.GetComponent<Rigidbody>().WakeUp();
-                                restTimeer = restTime;
+                                restTimer = restTime;
                             }
                         }
                     }
                     else
                     {
-                        restTimeer = restTime;
+                        restTimer = restTime;
                     }
                 }
                 else if (carScript.vehicleMode == VehicleMode.AIRacer)
@@ -290,16 +290,16 @@ public class AIVehicle : MonoBehaviour
 						restPosition = true;
 					}
 					if (restPosition) {
-						restTimeer = Mathf.MoveTowards(restTimeer, 0, Time.deltaTime);
-						if (restTimeer < 0.2f){
+						restTimer = Mathf.MoveTowards(restTimer, 0, Time.deltaTime);
+						if (restTimer < 0.2f){
 	                        transform.GetComponent<Rigidbody>().Sleep();
 	                        transform.rotation = rot;
 	                        transform.position = currentPoint.position + Vector3.up;
 							wrongWay = false;
-	                        if (restTimeer == 0)
+	                        if (restTimer == 0)
 	                        {
 	                            transform.GetComponent<Rigidbody>().WakeUp();
-	                            restTimeer = restTime;
+	                            restTimer = restTime;
 								restPosition = false;
 	                        }
 						}
