@@ -20,8 +20,7 @@ public class CameraAround : MonoBehaviour
         if (Input.touchCount == 1 && areaTouch)
         {
             Touch touch = Input.GetTouch(0);
-            Touch tapCount = Input.GetTouch(0);
-            switch (tapCount.phase)
+            switch (touch.phase)
             {
                 case TouchPhase.Moved:
 
@@ -44,8 +43,8 @@ public class CameraAround : MonoBehaviour
         transform.RotateAround(target.position, Vector3.up, x);
     }
 
-    public void SetAreaTouchValue(bool temp)
+    public void SetAreaTouchValue(bool value)
     {
-        areaTouch = temp;
+        areaTouch = value;
     }
 }
