@@ -117,7 +117,7 @@ public class VehicleControl : MonoBehaviour
     public float slipgrounded = 1;
     [HideInInspector]
     public bool brake;
-    private bool shifmotor;
+    private bool shiftMotor;
     [HideInInspector]
     public bool shift;
     [HideInInspector]
@@ -191,21 +191,20 @@ public class VehicleControl : MonoBehaviour
 
     /// <summary>
     /// The created GameObject is used only to read the wheel's local position under this car and is
-    /// left as a child. The pos_y argument is overwritten by that local height.
+    /// left as a child.
     /// </summary>
-    private WheelComponent SetWheelComponent(Transform wheel,WheelCollider WC,Transform axle,float maxSteer, bool drive, float pos_y)
+    private WheelComponent SetWheelComponent(Transform wheel,WheelCollider WC,Transform axle,float maxSteer, bool drive)
 	{
         WheelComponent component = new WheelComponent();
         GameObject wheelGO = new GameObject(wheel.name + "WheelCollider");
         wheelGO.transform.parent = transform;
         wheelGO.transform.position = wheel.position;
         wheelGO.transform.eulerAngles = transform.eulerAngles;
-        pos_y = wheelGO.transform.localPosition.y;
         component.wheel = wheel;
         component.axle = axle;
         component.collider = WC;
         component.drive = drive;
-        component.pos_y = pos_y;
+        component.pos_y = wheelGO.transform.localPosition.y;
         component.maxSteer = maxSteer;
         component.startPos = wheelGO.transform.localPosition;
 
@@ -270,10 +269,10 @@ public class VehicleControl : MonoBehaviour
         // Wheel order is fixed: 0 and 1 are the front wheels that steer, and 2 and 3 are the back
         // wheels that brake and steer opposite. Later code checks this order by index.
         wheels = new WheelComponent[4];
-        wheels[0] = SetWheelComponent(carWheels.wheels.frontRight, carWheels.wheels.frontRightWC, carWheels.wheels.frontRightAxle, carSetting.maxSteerAngle, carWheels.wheels.frontWheelDrive, carWheels.wheels.frontRight.position.y);
-        wheels[1] = SetWheelComponent(carWheels.wheels.frontLeft, carWheels.wheels.frontLeftWC, carWheels.wheels.frontLeftAxle, carSetting.maxSteerAngle, carWheels.wheels.frontWheelDrive, carWheels.wheels.frontLeft.position.y);
-        wheels[2] = SetWheelComponent(carWheels.wheels.backRight, carWheels.wheels.backRightWC, carWheels.wheels.backRightAxle, carSetting.maxSteerAngle, carWheels.wheels.backWheelDrive, carWheels.wheels.backRight.position.y);
-        wheels[3] = SetWheelComponent(carWheels.wheels.backLeft, carWheels.wheels.backLeftWC, carWheels.wheels.backLeftAxle, carSetting.maxSteerAngle, carWheels.wheels.backWheelDrive, carWheels.wheels.backLeft.position.y);
+        wheels[0] = SetWheelComponent(carWheels.wheels.frontRight, carWheels.wheels.frontRightWC, carWheels.wheels.frontRightAxle, carSetting.maxSteerAngle, carWheels.wheels.frontWheelDrive);
+        wheels[1] = SetWheelComponent(carWheels.wheels.frontLeft, carWheels.wheels.frontLeftWC, carWheels.wheels.frontLeftAxle, carSetting.maxSteerAngle, carWheels.wheels.frontWheelDrive);
+        wheels[2] = SetWheelComponent(carWheels.wheels.backRight, carWheels.wheels.backRightWC, carWheels.wheels.backRightAxle, carSetting.maxSteerAngle, carWheels.wheels.backWheelDrive);
+        wheels[3] = SetWheelComponent(carWheels.wheels.backLeft, carWheels.wheels.backLeftWC, carWheels.wheels.backLeftAxle, carSetting.maxSteerAngle, carWheels.wheels.backWheelDrive);
 
         if (carSetting.carSteer)
         {
@@ -338,9 +337,9 @@ public class VehicleControl : MonoBehaviour
         }
     }
 
-    private void OnTriggerEnter(Collider colldier)
+    private void OnTriggerEnter(Collider other)
     {
-        if (colldier.CompareTag("FinishColldier"))
+        if (other.CompareTag("FinishColldier"))
         {
             if (finishRace)
             {
@@ -540,7 +539,6 @@ public class VehicleControl : MonoBehaviour
 
                 if (vehicleMode == VehicleMode.AICar)
                 {
-                    vehicleMode = VehicleMode.AICar;
                     accel = 0;
                     steer = 0;
                     brake = true;
@@ -623,7 +621,7 @@ public class VehicleControl : MonoBehaviour
                 light.intensity = Mathf.MoveTowards(light.intensity, 0f, 0.5f);
             }
             // A light is switched off only when its intensity has faded all the way to 0.
-            light.enabled = light.intensity == 0 ? false : true;
+            light.enabled = light.intensity != 0;
         }
 
         foreach (Light light in carLights.reverseLights)
@@ -635,7 +633,7 @@ public class VehicleControl : MonoBehaviour
             {
                 light.intensity = Mathf.MoveTowards(light.intensity, 0, 0.5f);
             }
-            light.enabled = light.intensity == 0 ? false : true;
+            light.enabled = light.intensity != 0;
         }
         #endregion
 
@@ -698,21 +696,21 @@ public class VehicleControl : MonoBehaviour
             {
                 // With no throttle, a light 1000 brake torque makes the car coast down. Any accel
                 // input removes it.
-                wc.brakeTorque = wc.brakeTorque = accel == 0 ? 1000 : 0;
+                wc.brakeTorque = accel == 0 ? 1000 : 0;
                 // Target slip depends on speed: above 100 it also grows with steering, above 0 it
                 // moves toward slipgrounded, and at rest it moves toward 0.01.
-                slip = speed > 0 ? (speed > 100 ? (slip = Mathf.Lerp(slip, (slipgrounded + Mathf.Abs(steer)), 0.02f)) : (slip = Mathf.Lerp(slip, slipgrounded, 0.02f))) : (slip = Mathf.Lerp(slip, 0.01f, 0.02f));
+                slip = speed > 0 ? (speed > 100 ? Mathf.Lerp(slip, slipgrounded + Mathf.Abs(steer), 0.02f) : Mathf.Lerp(slip, slipgrounded, 0.02f)) : Mathf.Lerp(slip, 0.01f, 0.02f);
                 w_rotate = w.rotation;
             }
 
             // Nitro needs all of these at once: gear above 1, speed above 50, an almost straight
-            // wheel, and shifmotor still set. Once powerShift runs out, shifmotor clears, and it
+            // wheel, and shiftMotor still set. Once powerShift runs out, shiftMotor clears, and it
             // stays off until powerShift refills past 20.
-            if (shift && (currentGear > 1) && (speed > 50) && shifmotor && (Mathf.Abs(steer) < 0.2f))
+            if (shift && (currentGear > 1) && (speed > 50) && shiftMotor && (Mathf.Abs(steer) < 0.2f))
             {
                 if (powerShift == 0)
                 {
-                    shifmotor = false;
+                    shiftMotor = false;
                 }
                 powerShift = Mathf.MoveTowards(powerShift, 0, Time.deltaTime * 10f);
 
@@ -729,7 +727,7 @@ public class VehicleControl : MonoBehaviour
             {
                 if (powerShift > 20)
                 {
-                    shifmotor = true;
+                    shiftMotor = true;
                 }
                 powerShift = Mathf.MoveTowards(powerShift, 100, Time.deltaTime * 5f);
                 curTorque = carSetting.carPower;
@@ -751,7 +749,7 @@ public class VehicleControl : MonoBehaviour
 			    {
 			        if (Particle[wheelIdx] == null)
 			        {
-			            Particle[wheelIdx] = Instantiate(carParticles.brakeParticlePerfab, w.wheel.position, Quaternion.identity) as GameObject;
+			            Particle[wheelIdx] = Instantiate(carParticles.brakeParticlePerfab, w.wheel.position, Quaternion.identity);
 			            Particle[wheelIdx].name = "WheelParticle";
 			            Particle[wheelIdx].transform.parent = this.transform;
 			            Particle[wheelIdx].AddComponent<AudioSource>();
@@ -777,7 +775,7 @@ public class VehicleControl : MonoBehaviour
 			                    Particle[wheelIdx].GetComponent<AudioSource>().clip = carSetting.hitGround[i].groundSound;
 			                }
 
-			                Particle[wheelIdx].GetComponent<ParticleSystem>().startColor = carSetting.hitGround[i].brakeColor;
+			                pSystem.startColor = carSetting.hitGround[i].brakeColor;
 			            }
 			        }
 
@@ -885,13 +883,11 @@ public class VehicleControl : MonoBehaviour
                 }
                 else
                 {
-                    float currentTorque = wc.motorTorque;
-
                     if (!brake && (accel != 0))
                     {
                         // The old torque is kept at 90% and the full new torque is added on top,
                         // so motor torque builds up over frames instead of being set outright.
-                        wc.motorTorque = (currentTorque * 0.9f + newTorque * 1.0f);
+                        wc.motorTorque = wc.motorTorque * 0.9f + newTorque;
                     }
                 }
             }
