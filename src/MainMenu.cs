@@ -246,20 +246,20 @@ public class MainMenu : MonoBehaviour {
 		RefreshMoneyText();
 	}
 
-	public void ControlModeButtons(Toggle value){
-		if(value.isOn == true){
+	public void ControlModeButtons(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("ControlMode", "Buttons");
 		}
 	}
 
-	public void ControlModeWheelSteer(Toggle value){
-		if(value.isOn == true){
+	public void ControlModeWheelSteer(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("ControlMode", "WheelSteer");
 		}
 	}
 
-	public void ControlModeAccel(Toggle value){
-		if(value.isOn == true){
+	public void ControlModeAccel(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("ControlMode", "Accel");
 		}
 	}
@@ -268,8 +268,8 @@ public class MainMenu : MonoBehaviour {
 		Application.OpenURL(GameLinkFacebook);
 	}
 
-	public void SettingActive(bool activePanel){
-		GamePanels.Settings.gameObject.SetActive(activePanel);
+	public void SettingActive(bool active){
+		GamePanels.Settings.gameObject.SetActive(active);
 	}
 
 	public void ClickRateButton(){
@@ -448,7 +448,7 @@ public class MainMenu : MonoBehaviour {
 		}
 	}
 
-	public void UpgradeText(){ //upgrace text
+	public void UpgradeText(){ //upgrade text
 		SetCustomizeValues(DefCarNumber);
 		customizePanel.carName.text = carSettings[DefCarNumber].Name;
 		// A missing key reads as 0, so a car never upgraded shows all three buy buttons enabled.
@@ -543,10 +543,8 @@ public class MainMenu : MonoBehaviour {
 
 		// The saved style for this car is reapplied, falling back to the last shown style if the
 		// key is missing.
-		int currentBodyTextureTemp = PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"bodyTexture", currentBodyTexture);
-		int currentTireTextureTemp = PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"tireTexture", currentTireTexture);
-		ChangeBodyText(currentBodyTextureTemp);
-		ChangeTireText(currentTireTextureTemp);
+		ChangeBodyText(PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"bodyTexture", currentBodyTexture));
+		ChangeTireText(PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"tireTexture", currentTireTexture));
 
 	}
 
@@ -568,10 +566,8 @@ public class MainMenu : MonoBehaviour {
 		//load Textures
 		SetCustomizeValues(DefCarNumber);
 
-		int currentBodyTextureTemp = PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"bodyTexture", currentBodyTexture);
-		int currentTireTextureTemp = PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"tireTexture", currentTireTexture);
-		ChangeBodyText(currentBodyTextureTemp);
-		ChangeTireText(currentTireTextureTemp);
+		ChangeBodyText(PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"bodyTexture", currentBodyTexture));
+		ChangeTireText(PlayerPrefs.GetInt(carSettings[DefCarNumber].Name+"tireTexture", currentTireTexture));
 
 	}
 
@@ -702,7 +698,7 @@ public class MainMenu : MonoBehaviour {
 	}
 
 	public void DisableAudioButton(Toggle toggle){
-		if(toggle.isOn == true){
+		if(toggle.isOn){
 			AudioListener.volume = 1;
 			// Stored inverted: 0 means sound on, 1 means off, so a missing key defaults to on.
 			PlayerPrefs.SetInt("AudioActive", 0);
@@ -714,7 +710,7 @@ public class MainMenu : MonoBehaviour {
 	}
 
 	public void DisableMusicButton(Toggle toggle){
-		if(toggle.isOn == true){
+		if(toggle.isOn){
 			GetComponent<AudioSource>().mute = false;
 			PlayerPrefs.SetInt("MusicActive", 0);
 		}
@@ -726,7 +722,7 @@ public class MainMenu : MonoBehaviour {
 	}
 
 	public void DisableVibration(Toggle toggle){
-		if(toggle.isOn == true){
+		if(toggle.isOn){
 			PlayerPrefs.SetInt("VibrationActive", 0);
 		}
 		else{
@@ -746,22 +742,22 @@ public class MainMenu : MonoBehaviour {
 		Application.LoadLevel(0);
 	}
 
-	public void GameModeEasy(Toggle value){
-		if(value.isOn == true){
+	public void GameModeEasy(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("GameMode", "Easy");
 			PlayerPrefs.SetInt("MaxLaps", 2);
 		}
 	}
 
-	public void GameModeMedium(Toggle value){
-		if(value.isOn == true){
+	public void GameModeMedium(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("GameMode", "Medium");
 			PlayerPrefs.SetInt("MaxLaps", 2);
 		}
 	}
 
-	public void GameModeHard(Toggle value){
-		if(value.isOn == true){
+	public void GameModeHard(Toggle toggle){
+		if(toggle.isOn){
 			PlayerPrefs.SetString("GameMode", "Hard");
 			PlayerPrefs.SetInt("MaxLaps", 3);
 		}
@@ -770,7 +766,7 @@ public class MainMenu : MonoBehaviour {
 	public void Race(){
 
 		// raceBool blocks a second press from starting another fade and load.
-		if(raceBool == true){
+		if(raceBool){
 			raceBool = false;
 			FadeBackGround.SetBool("FadeOut", true);
 			// The 1.5 second wait lets the fade animation play before loading begins.
@@ -801,7 +797,7 @@ public class MainMenu : MonoBehaviour {
 				PlayerPrefs.SetInt("CurrentLevelNumber", currentLevelNumber);
 			}
 			else{
-				if(levelSettings[i].locked == false){ //no locked
+				if(!levelSettings[i].locked){ //no locked
 					levelSettings[i].panel.image.color = new Color(0.3f, 0.3f, 0.3f);
 					levelSettings[i].panel.enabled = true;
 					levelSettings[i].lockImage.gameObject.SetActive(false);
@@ -831,7 +827,7 @@ public class MainMenu : MonoBehaviour {
 						levelSettings[i].stars.Star3.color = Color.yellow;
 					}
 
-					levelSettings[i].bestTime.text = "Best : " + GetComponent<FormatSecondsScript>().FormatSeconds(PlayerPrefs.GetFloat("BestTime"+i)).ToString();
+					levelSettings[i].bestTime.text = "Best : " + GetComponent<FormatSecondsScript>().FormatSeconds(PlayerPrefs.GetFloat("BestTime"+i));
 				}
 			}
 
@@ -1149,59 +1145,59 @@ public class MainMenu : MonoBehaviour {
 		{
 			// Best times are stored as seconds and reported in milliseconds, e.g. 72.45 s becomes
 			// 72450.
-			var tempValue = (long)(PlayerPrefs.GetFloat("BestTime" + i, 0) * 1000);
+			var bestTimeMs = (long)(PlayerPrefs.GetFloat("BestTime" + i, 0) * 1000);
 			// Anything up to 1000 ms, including the 0 default for a level never finished, is
 			// treated as no score and not sent.
-			if (tempValue <= 1000) // no score
+			if (bestTimeMs <= 1000) // no score
 				continue;
 
 			switch ("BestTime" + i)
 			{
 
 			case "BestTime0":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_0", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_0", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime1":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_1", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_1", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime2":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_2", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_2", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime3":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_3", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_3", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime4":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_4", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_4", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime5":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_5", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_5", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime6":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_6", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_6", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
 				break;
 			case "BestTime7":
-				Social.ReportScore(tempValue, "YOUR_LEADERBOARD_ID_LEVEL_7", (bool success) =>
+				Social.ReportScore(bestTimeMs, "YOUR_LEADERBOARD_ID_LEVEL_7", (bool success) =>
 				                   {
 					Debug.Log(success ? "Reported score successfully" : "Failed to report score");
 				});
@@ -1278,13 +1274,13 @@ public class MainMenu : MonoBehaviour {
 
 
 		// The freestyle score is reported only when above 0.
-		var tempScore = (long)PlayerPrefs.GetInt("ScoreFreestyle", 0);
+		long freestyleScore = PlayerPrefs.GetInt("ScoreFreestyle", 0);
 
-		if (tempScore > 0)
+		if (freestyleScore > 0)
 		{
-			Social.ReportScore(tempScore, "YOUR_LEADERBOARD_ID_MOST_COINS", (bool success) =>
+			Social.ReportScore(freestyleScore, "YOUR_LEADERBOARD_ID_MOST_COINS", (bool success) =>
 			                   {
-				Debug.Log(success ? ("Reported score successfully: " + tempScore) : "Failed to report score");
+				Debug.Log(success ? ("Reported score successfully: " + freestyleScore) : "Failed to report score");
 			});
 		}
 	}
@@ -1294,7 +1290,7 @@ public class MainMenu : MonoBehaviour {
 		if(sceneLoadingOperation != null){ //Pre Loading
 			// The bar chases progress + 0.2 so it can pass 0.99 while progress is held at 0.9; at
 			// a rate of 1 per second it needs roughly a second to fill from empty.
-			loadingBar.value = Mathf.MoveTowards(loadingBar.value, sceneLoadingOperation.progress + 0.2f, Time.deltaTime*1);
+			loadingBar.value = Mathf.MoveTowards(loadingBar.value, sceneLoadingOperation.progress + 0.2f, Time.deltaTime);
 
 			// Activation waits for both the real load (past 0.8) and the visible bar, so the scene
 			// never appears before the bar is full.
